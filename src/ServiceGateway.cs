@@ -562,14 +562,21 @@ namespace ServiceClient
         {
             if (com != null) // if we are using the server
             {
-                // A faulted channel throws on Close, so it is aborted instead; only a healthy
-                // channel is closed gracefully.
+                // A faulted channel throws on Close, so it is aborted instead; so is a channel whose
+                // session dropped before it noticed, which fails on Close.
                 if (((System.ServiceModel.IClientChannel)com).State == System.ServiceModel.CommunicationState.Faulted)
                 {
                     ((System.ServiceModel.IClientChannel)com).Abort();
                     return;
                 }
-                ((System.ServiceModel.IClientChannel)com).Close();
+                try
+                {
+                    ((System.ServiceModel.IClientChannel)com).Close();
+                }
+                catch (System.ServiceModel.CommunicationException)
+                {
+                    ((System.ServiceModel.IClientChannel)com).Abort();
+                }
             }
         }
         #endregion

@@ -21,6 +21,7 @@ namespace ServiceClient.ServiceReference
         object AS_DataRequest(string ProviderName, object[] Data);
 
         [OperationContract(Action = "http://kactus/IKNmRsiieWCF/AS_GetProviderNames", ReplyAction = "http://kactus/IKNmRsiieWCF/AS_GetProviderNamesResponse")]
+        [ServiceKnownType(typeof(object[]))]
         object AS_GetProviderNames();
 
         [OperationContract(Action = "http://kactus/IKNmRsiieWCF/AS_GetParams", ReplyAction = "http://kactus/IKNmRsiieWCF/AS_GetParamsResponse")]
