@@ -97,6 +97,12 @@ class GatewayService : IGatewayContract
         return Rows("PRAGMA table_info(" + table + ")").Select(r => r[1]).ToArray();
     }
 
+    // The table's rows whose first column equals key.
+    static List<object[]> RowsWithKey(string table, object key)
+    {
+        return Rows("SELECT * FROM " + table + " WHERE \"" + Columns(table)[0] + "\" = ?", key);
+    }
+
     public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
     {
         pDataOUT = new object[0];
@@ -210,7 +216,7 @@ class GatewayService : IGatewayContract
         string table = Table(ProviderName);
         if ("".Equals(Data[0]))
             return Rows("SELECT * FROM " + table).Count;
-        return Rows("SELECT * FROM " + table + " WHERE \"" + Columns(table)[0] + "\" = ?", Data[0]).Count;
+        return RowsWithKey(table, Data[0]).Count;
     }
 
     public object AS_GetParams(string ProviderName, ref object OwnerData)
@@ -221,20 +227,14 @@ class GatewayService : IGatewayContract
     public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
     {
         string table = Table(ProviderName);
-        return Rows("SELECT * FROM " + table + " WHERE \"" + Columns(table)[0] + "\" = ?", Row).FirstOrDefault();
+        return RowsWithKey(table, Row).FirstOrDefault();
     }
 
     public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
     {
+        // An SQL error reaches the client as a fault with its text, through FaultRelater.
         Table(ProviderName);
-        try
-        {
-            Run(CommandText, Params as object[] ?? new object[0]);
-        }
-        catch (SqliteException ex)
-        {
-            throw new FaultException(ex.Message);
-        }
+        Run(CommandText, Params as object[] ?? new object[0]);
     }
 }
 
@@ -302,7 +302,7 @@ class ObjectArrayFormatter : IOperationBehavior, IDispatchMessageFormatter
 }
 
 // Mono's faults carry no RelatesTo, so the .NET client cannot match them to its request: this handler builds the
-// fault from the exception's message and relates it to the request.
+// fault from any exception's message and relates it to the request.
 class FaultRelater : IServiceBehavior, IErrorHandler
 {
     public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
