@@ -79,20 +79,17 @@ namespace ServiceClient
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException)
+            catch (System.ServiceModel.CommunicationException ex)
             {
-                // The retry reuses the original arguments, so OwnerData is sent with whatever
-                // value the failed call left in it; a second failure here escapes as a raw
-                // exception, not a COMException.
+                // The server may have applied the delta before the channel failed, so it is not
+                // sent again: the session is logged in again and the caller gets a COMException.
                 InicializaServer();
-                object aux = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return aux == null ? DBNull.Value : aux;
+                throw new COMException(ex.GetType().FullName + Message);
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
                 InicializaServer();
-                object aux = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return aux == null ? DBNull.Value : aux;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -528,27 +525,17 @@ namespace ServiceClient
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException)
+            catch (System.ServiceModel.CommunicationException ex)
             {
-                // The input is cast again because the variable from the try block is out of scope
-                // here; a second failure propagates without being wrapped.
+                // The server may have run the statement before the channel failed, so it is not
+                // sent again: the session is logged in again and the caller gets a COMException.
                 InicializaServer();
-                object[] data = (object[])pDataIN;
-
-                object[] pData;
-                int aux = com.EjecutarSQL(data, out pData, out  pStError);
-                pDataOUT = pData;
-                return aux;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
                 InicializaServer();
-                object[] data = (object[])pDataIN;
-
-                object[] pData;
-                int aux = com.EjecutarSQL(data, out pData, out  pStError);
-                pDataOUT = pData;
-                return aux;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch(Exception ex)
             {

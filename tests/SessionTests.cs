@@ -6,7 +6,7 @@ using Xunit;
 public class SessionTests
 {
     [Fact]
-    public void AfterARestartCallsLogInAgainAndRetryButExecuteDoesNot()
+    public void AfterARestartReadsLogInAgainAndRetryButChangesAreNotSentAgain()
     {
         using var server = new AppServer();
         var gateway = server.Login();
@@ -14,11 +14,21 @@ public class SessionTests
         server.Start();
         Assert.Contains("employees", (object[])gateway.AS_GetProviderNames());
 
-        server.Stop();
-        server.Start();
         object parameters = null, owner = null;
-        Assert.Throws<COMException>(() => gateway.AS_Execute("employees", "DELETE FROM employees", ref parameters, ref owner));
-        Assert.Equal(3, gateway.AS_DataRequest("employees", DBNull.Value));
+        var rows = new object[] { new object[] { 10L, "Rosa", "Pasto" } };
+        var changes = new Action[]
+        {
+            () => gateway.AS_Execute("employees", "DELETE FROM employees", ref parameters, ref owner),
+            () => gateway.AS_ApplyUpdates("employees", rows, 0, out _, ref owner),
+            () => gateway.EjecutarSQL(new object[] { "DELETE FROM employees" }, out _, out _),
+        };
+        foreach (var change in changes)
+        {
+            server.Stop();
+            server.Start();
+            Assert.Throws<COMException>(change);
+            Assert.Equal(3, gateway.AS_DataRequest("employees", DBNull.Value));
+        }
     }
 
     [Fact]
