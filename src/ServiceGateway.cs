@@ -44,7 +44,8 @@ namespace ServiceClient
             // values are null.
             Set_Appserver(g_valueA, g_valueB);
             // Replays the last login payload stored by ProgramLogin; a result of 1 means the
-            // service refused the login and its error text is raised to the COM caller.
+            // service refused the login or could not be reached, and its error text is raised to
+            // the COM caller.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -316,17 +317,17 @@ namespace ServiceClient
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                // Transport failures during login return 0 with the exception text instead of
-                // throwing, so callers must check p_txtError as well as the result.
+                // Transport failures during login return 1, as a refused login does, with the
+                // exception text instead of throwing.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {

@@ -26,7 +26,7 @@ public class NoServerTests
 
         var gateway = new ServiceGateway();
         gateway.Set_Appserver("localhost:" + port, "Nowhere");
-        Assert.Equal(0, gateway.ProgramLogin(new object[] { "u", "p" }, out object dataOut, out string txtError));
+        Assert.Equal(1, gateway.ProgramLogin(new object[] { "u", "p" }, out object dataOut, out string txtError));
         Assert.Equal(0, dataOut);
         Assert.Contains(port.ToString(), txtError);
 
