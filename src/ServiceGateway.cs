@@ -58,6 +58,8 @@ namespace ServiceClient
             g_valueA = valueA;
             g_valueB = valueB;
 
+            // The previous channel, if any, is released before it is replaced.
+            Dispose();
             com = new ServiceWrapper<ServiceReference.IGatewayContract>(valueA,valueB).Channel;
         }
         
