@@ -11,7 +11,7 @@ namespace ServiceClient
     [Guid("5066D551-3FC5-4FFC-BD4C-2DBB4717A908")]
     public interface IServiceGateway
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string service);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

@@ -29,8 +29,8 @@ namespace ServiceClient
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_service;
 
         public ServiceGateway()
         {
@@ -42,7 +42,7 @@ namespace ServiceClient
             // Rebuilds the channel from the stored endpoint values before logging in, because a
             // faulted session channel cannot be reused; if Set_Appserver was never called both
             // values are null.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_service);
             // Replays the last login payload stored by ProgramLogin; a result of 1 means the
             // service refused the login or could not be reached, and its error text is raised to
             // the COM caller.
@@ -53,14 +53,14 @@ namespace ServiceClient
          }
 
         #region Methods
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string service)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_service = service;
 
             // The previous channel, if any, is released before it is replaced.
             Dispose();
-            com = new ServiceWrapper<ServiceReference.IGatewayContract>(valueA,valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IGatewayContract>(host,service).Channel;
         }
         
         void OnChannelFaulted(object sender, EventArgs e)
