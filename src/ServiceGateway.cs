@@ -73,10 +73,9 @@ namespace ServiceClient
         {
             try
             {
-                object aux = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // COM clients expect a variant, so a null reply is returned as DBNull rather than
                 // as a null reference.
-                return aux==null?DBNull.Value:aux;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -464,9 +463,7 @@ namespace ServiceClient
             try
             {
                 object[] data = (object[])pDataIN;
-                int aux = com.GenerarRMT(data);
-
-                return aux;
+                return com.GenerarRMT(data);
             }
             catch (System.ServiceModel.FaultException ex)
             {
