@@ -109,9 +109,9 @@ namespace ServiceClient
             if (Params is DBNull)
                 Params = "";
             object[] oParams;
-            // The DBNull test is always true once the array test passes; a DBNull argument has
-            // already become an empty string above, so it is wrapped as a one-element array.
-            if (Params is object[] && !(Params is DBNull))
+            // A DBNull argument has already become an empty string above, so it is wrapped as a
+            // one-element array.
+            if (Params is object[])
             {
                 oParams = (object[])Params;
             }
